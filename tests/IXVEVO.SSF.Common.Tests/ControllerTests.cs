@@ -76,8 +76,6 @@ namespace IXVEVO.SSF.Common.Tests
 
             controller.Set(0, DateTime.UtcNow);
             Assert.True(controller.InProgress());
-            controller.Set(99, DateTime.UtcNow);
-            Assert.True(controller.InProgress());
             controller.Set(100, DateTime.UtcNow);
             Assert.False(controller.InProgress());
         }

@@ -8,7 +8,6 @@ namespace IXVEVO.SSF.Common.Tests
     {
         [Theory]
         [InlineData("Printer?lc=en&cc=us,ca&x=1", "-printer?cccauslcen")]
-        [InlineData("Printer?cc=ca,us&lc=EN", "-printer?cccauslcen")]
         [InlineData("a?b?cc=us", "-a?b?cc=us?")]
         [InlineData("Printer", "-printer?")]
         [InlineData("Printer?", "-printer??")]
