@@ -64,8 +64,9 @@ namespace SudfApi
             {
                 var received = new MemoryStream();
                 request.InputStream.CopyTo(received);
-                string body = Encoding.UTF8.GetString(received.ToArray());
-                string failed = Check(request, received.ToArray());
+                byte[] bodyBytes = received.ToArray();
+                string body = Encoding.UTF8.GetString(bodyBytes);
+                string failed = Check(request, bodyBytes);
                 status = failed == null ? 200 : 403;
                 answer = failed != null ? Message(failed) : string.Format("{{\"api\":{0},\"cacheId\":{1},\"request\":{2}}}",
                     HttpUtility.JavaScriptStringEncode(request.Url.AbsolutePath.TrimStart('/'), true),
