@@ -46,11 +46,14 @@ namespace IXVEVO.SSF.Common.Tests
         }
 
         [Fact]
-        public void IgnoreFlagTrustsAnyCertificate()
+        public void IgnoreFlagSkipsOnlyTheSubjectCheck()
         {
             using (var scope = new ServerCertificateValidationScope(null, true))
             {
-                Assert.True(scope.ValidateSSLCertificate(null, Other, null, SslPolicyErrors.RemoteCertificateNameMismatch));
+                Assert.True(scope.ValidateSSLCertificate(null, Other, null, SslPolicyErrors.None));
+
+                Assert.False(scope.ValidateSSLCertificate(null, Other, null, SslPolicyErrors.RemoteCertificateNameMismatch));
+                Assert.Equal((int)CertificateValidationErrorType.SslPolicyErrors, scope.ErrorType);
             }
         }
     }

@@ -6,7 +6,7 @@ namespace IXVEVO.SSF.Common
     {
         public static void Register<T, TC>() where TC : TypeConverter
         {
-            if (typeof(TC).GetCustomAttributes(typeof(T), true).Length > 0)
+            if (TypeDescriptor.GetConverter(typeof(T)) is TC)
             {
                 return;
             }

@@ -32,6 +32,7 @@ namespace IXVEVO.SSF.Common
         private static string m_DebugFlagRegKeyPath = string.Empty;
         private static string m_logFileFullName = null;
         private static ObservableCollection<string> m_Messages;
+        private static readonly object m_Lock = new object();
 
         /// <summary>
         /// Contains the HKLM registry subkey path that holds the debug flag to determine whether or not to enable logging.
@@ -243,11 +244,15 @@ namespace IXVEVO.SSF.Common
                     return;
                 }
             }
-            if (m_FlushEntered)
+            lock (m_Lock)
             {
-                return;
+                if (m_FlushEntered)
+                {
+                    return;
+                }
+                m_FlushEntered = true;
             }
-            m_FlushEntered = true;
+            bool written = false;
             try
             {
                 using (StreamWriter writer = new StreamWriter(m_logFileFullName, true))
@@ -257,20 +262,30 @@ namespace IXVEVO.SSF.Common
                     int msgCnt = m_Messages.Count;// guard against long running loop if many threads outputting at the same time
                     while (msgCnt > 0)
                     {
-                        string msg = m_Messages[0];
-                        m_Messages.RemoveAt(0);
+                        string msg;
+                        lock (m_Lock)
+                        {
+                            msg = m_Messages[0];
+                            m_Messages.RemoveAt(0);
+                        }
                         writer.WriteLine(msg);
                         msgCnt = m_Messages.Count;
                     }
                     writer.Flush();
                     writer.Close();
                 }
+                written = true;
             }
             catch (Exception) // ignore any error writing to log file due to insufficient privilege
             {
             }
             // The flag is cleared even after a write error, so later flushes are not blocked.
             m_FlushEntered = false;
+            // A message added after the last count found this flush running, so its own thread returned at once.
+            if (written && m_Messages.Count > 0)
+            {
+                FlushNoWait();
+            }
         }
 
 
@@ -302,7 +317,8 @@ namespace IXVEVO.SSF.Common
             try
             {
                 if (logMessage != null)
-                    m_Messages.Add((DateTime.Now.ToString() + ": " + m_IndentStr + logMessage));
+                    lock (m_Lock)
+                        m_Messages.Add((DateTime.Now.ToString() + ": " + m_IndentStr + logMessage));
             }
             catch { }
 

@@ -111,6 +111,11 @@ namespace IXVEVO.SSF.Common
                 string
                     message = String.Format("CreateProcessAsUser Error: {0}", error);
             }
+            else
+            {
+                CloseHandle(pi.hProcess);
+                CloseHandle(pi.hThread);
+            }
 
             return result;
         }

@@ -32,7 +32,7 @@ namespace IXVEVO.SSF.Common
 
         private readonly Dictionary<string, CacheItem> _cacheItems;
 
-        private static ResultCache _instance;
+        private static readonly ResultCache _instance = new ResultCache();
 
         private ResultCache()
         {
@@ -41,7 +41,7 @@ namespace IXVEVO.SSF.Common
 
         public static ResultCache Instance
         {
-            get { return _instance ?? (_instance = new ResultCache()); }
+            get { return _instance; }
         }
 
         /// <summary>
@@ -157,9 +157,9 @@ namespace IXVEVO.SSF.Common
                     .Where(x => x.GetInterfaces().Contains(typeof(ISoftwareController)))
                     .Where(x => !x.IsAbstract)
                     .Select(x => x.FullName)
-                    .Select(controllerName => _cacheItems.Count(x => x.Key.StartsWith(controllerName)))
-                    .Where(count => count > itemsAllowedPerController)
-                    .SelectMany(count => _cacheItems.OrderByDescending(x => x.Value.DateModified)
+                    .Select(controllerName => _cacheItems.Where(x => x.Key.StartsWith(controllerName)).ToList())
+                    .Where(items => items.Count > itemsAllowedPerController)
+                    .SelectMany(items => items.OrderByDescending(x => x.Value.DateModified)
                         .Skip(itemsAllowedPerController)
                         .ToList());
 

@@ -9,7 +9,7 @@ namespace IXVEVO.SSF.Common
     /// It will be used for validating the server certificate when talking to server.
     /// 
     ///     1.For Default Solution: any ssl error is rejected, and only a server certificate whose subject belongs to the IXVEVO Domain is trusted.
-    ///     2.For the Custom Solution: all the certificate will trusted. the subject of certificate will not be check.
+    ///     2.For the Custom Solution: any ssl error is still rejected, but the subject of certificate will not be check.
     /// </summary>
     public class ServerCertificateValidationScope : IDisposable
     {
@@ -121,8 +121,8 @@ namespace IXVEVO.SSF.Common
                                              DebugLog.IndentType.None);
                 }
 
-                // This is for the customer provided solution. They have already validate the server certificate with their own self-signed certificate.
-                if (_ignoreCertSubjectCheck)
+                // This is for the customer provided solution: only the subject of a certificate without ssl errors is not checked.
+                if (_ignoreCertSubjectCheck && sslPolicyErrors == SslPolicyErrors.None)
                 {
                     return true;
                 }

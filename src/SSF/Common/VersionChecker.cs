@@ -28,10 +28,9 @@ namespace IXVEVO.SSF.Common
         {
             try
             {
-                RegistryKey versionKey;
                 string version = "0.0";
 
-                versionKey = Registry.LocalMachine.OpenSubKey(versionPathKey);
+                using (RegistryKey versionKey = Registry.LocalMachine.OpenSubKey(versionPathKey))
                 if (versionKey != null)
                 {
                     version = versionKey.GetValue("Version").ToString();
@@ -84,7 +83,10 @@ namespace IXVEVO.SSF.Common
                 {
                     DebugLog.LogDebugMessage("productCode= " + productSb, DebugLog.IndentType.None);
                 }
-                MsiGetProductInfo(productSb.ToString(), "VersionString", sbVersionString, ref sbVersionStringSize);
+                if (uRet != 0 || MsiGetProductInfo(productSb.ToString(), "VersionString", sbVersionString, ref sbVersionStringSize) != 0)
+                {
+                    return "0.0";
+                }
                 if (DebugLog.IsDebug)
                 {
                     DebugLog.LogDebugMessage("VersionString= " + sbVersionString, DebugLog.IndentType.None);

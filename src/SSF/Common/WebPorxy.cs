@@ -49,7 +49,7 @@ namespace IXVEVO.SSF.Common
                             DebugLog.LogDebugMessage("[Info]HPSA process dis="+ strSid, DebugLog.IndentType.None); 
                         }
                         string subkeyName = strSid + "\\Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings";
-                        RegistryKey hkcuSubkey = Registry.Users.OpenSubKey(subkeyName);
+                        using (RegistryKey hkcuSubkey = Registry.Users.OpenSubKey(subkeyName))
                         if (hkcuSubkey != null)
                         {
                             if (DebugLog.IsDebug)

@@ -20,10 +20,12 @@ namespace IXVEVO.SUDFClient.Common
             get
             {
                 // select only column ( select * from [TABLE]) is not working on windows 7 , so changing the query
-                ManagementObjectSearcher sQuery = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
                 // First() throws if the query returns no rows; only a null property value is
                 // handled below.
-                var res = sQuery.Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("OSArchitecture")).First();
+                object res;
+                using (ManagementObjectSearcher sQuery = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                using (ManagementObjectCollection objects = sQuery.Get())
+                    res = objects.OfType<ManagementObject>().Select(x => x.GetPropertyValue("OSArchitecture")).First();
                 if (res != null)
                 {
                     String str = res.ToString();
@@ -53,10 +55,12 @@ namespace IXVEVO.SUDFClient.Common
                     return res;
                 else
                 {
-                    ManagementObjectSearcher Query = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+                    object Objcts;
+                    using (ManagementObjectSearcher Query = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                    using (ManagementObjectCollection objects = Query.Get())
+                        Objcts = objects.OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).First();
                     // The caption is lowered, "microsoft" is removed, and so is the lowered
                     // OSVersionName text, leaving the edition part of the name.
-                    var Objcts = Query.Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).First();
                     if (Objcts != null)
                         return Objcts.ToString().ToLower().Replace("microsoft", String.Empty).Replace(OSVersionName.ToLower(), String.Empty).Trim();
                     else
@@ -69,12 +73,14 @@ namespace IXVEVO.SUDFClient.Common
             get
             {
                 String str = String.Empty;
-                ManagementObjectSearcher Query = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
 
                 // WMI reports the real kernel version, while Environment.OSVersion can report an
                 // older one for processes without a compatibility manifest, so WMI overrides it
                 // when present.
-                var Objcts = Query.Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Version")).First();
+                object Objcts;
+                using (ManagementObjectSearcher Query = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                using (ManagementObjectCollection objects = Query.Get())
+                    Objcts = objects.OfType<ManagementObject>().Select(x => x.GetPropertyValue("Version")).First();
 
                 int intMajor = Environment.OSVersion.Version.Major;
                 int intMinor = Environment.OSVersion.Version.Minor;

@@ -161,6 +161,7 @@ namespace IXVEVO.SUDFClient.ScanParams
                         if (string.IsNullOrEmpty(mappingValue))
                         {
                             mappingOS = string.Empty;
+                            break;
                         }
                         else
                         {
