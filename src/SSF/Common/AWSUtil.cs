@@ -2,21 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Management;
 using System.Net;
 using System.Net.Cache;
-using System.Net.Security;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using IXVEVO.SupportFramework.Common;
 using IXVEVO.SUDFClient.ScanParams;
 using Microsoft.Win32;
-using System.Management.Instrumentation;
-using os = System.Environment;
 using System.Text.RegularExpressions;
 
 namespace IXVEVO.SSF.Common

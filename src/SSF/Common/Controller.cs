@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Net;
-using System.Net.NetworkInformation;
 using System.Web;
 using IXVEVO.SSF.Util;
 

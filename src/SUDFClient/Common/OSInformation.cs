@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Management;
-using System.Runtime.InteropServices;
 
 namespace IXVEVO.SUDFClient.Common
 {
