@@ -143,7 +143,7 @@ namespace IXVEVO.SSF.Common
                                         DebugLog.LogDebugMessage("There're ssl errors: " + status.StatusInformation,
                                                                  DebugLog.IndentType.None);
                                     }
-                                    _ErrorType = 1;
+                                    _ErrorType = (int)CertificateValidationErrorType.X509ChainStatusFlags;
                                     _ChainStatusFlagsError = (int)status.Status;
                                     return false;
                                 }
@@ -158,7 +158,7 @@ namespace IXVEVO.SSF.Common
                                                      DebugLog.IndentType.None);
                         }
 
-                        _ErrorType = 2;
+                        _ErrorType = (int)CertificateValidationErrorType.SslPolicyErrors;
                         _PolicyError = (int)sslPolicyErrors;
                         return false;
                     }
@@ -189,11 +189,11 @@ namespace IXVEVO.SSF.Common
                         DebugLog.LogDebugMessage("current certificate is a valid hp certificate, the request is from: " + request.Address, DebugLog.IndentType.None);
                     }
 
-                    _ErrorType = 0;
+                    _ErrorType = (int)CertificateValidationErrorType.None;
                     return true;
                 }
                 
-                _ErrorType = 3;
+                _ErrorType = (int)CertificateValidationErrorType.TargetCertificateHashInvalid;
 
             }
             catch(Exception e)
@@ -206,7 +206,7 @@ namespace IXVEVO.SSF.Common
                                              DebugLog.IndentType.None);
                 }
 
-                _ErrorType = 4;
+                _ErrorType = (int)CertificateValidationErrorType.TargetCertificateNotSigned;
             }
             return false;
         }
