@@ -104,7 +104,7 @@ namespace IXVEVO.SSF.Common
             get
             {
                 // FirstOrDefault yields null when the creator returns no parameters.
-                return new OSParamsCreator().Creat().FirstOrDefault();
+                return new OSParamsCreator().Create().FirstOrDefault();
             }
         }
 
@@ -257,7 +257,7 @@ namespace IXVEVO.SSF.Common
         {
             HttpWebResponse currentWebResponse = null;
             Stream currentResponseStream = null;
-            ServerCertificateValidationScope v = null;
+            ServerCertificateValidationScope validationScope = null;
 
             // Local time is used only to measure elapsed seconds for timeCost.
             DateTime start = DateTime.Now;
@@ -339,8 +339,8 @@ namespace IXVEVO.SSF.Common
                 StreamReader currentResponseStreamReader = null;
 
                 // The scope is created before the connection opens so that certificate validation
-                // results are recorded in v. It is disposed in finally.
-                v = new ServerCertificateValidationScope(webRequest, false);
+                // results are recorded in validationScope. It is disposed in finally.
+                validationScope = new ServerCertificateValidationScope(webRequest, false);
                 Stream writeStream = webRequest.GetRequestStream();
                 writeStream.Write(data, 0, data.Length);
                 writeStream.Close();
@@ -400,7 +400,7 @@ namespace IXVEVO.SSF.Common
                     DebugLog.LogDebugMessage("[Exception]In WebPost " + wex.ToString());
                 }   
                 // A WebException is first coded as "W_" plus the numeric status, or "5" on
-                // timeout. Any certificate error recorded by v then overrides that code with
+                // timeout. Any certificate error recorded by validationScope then overrides that code with
                 // "X_…", "P_…", "3" or "4".
                 resultCode = "W_" + ((int)wex.Status).ToString();
                 if (wex.Status == WebExceptionStatus.Timeout)
@@ -408,19 +408,19 @@ namespace IXVEVO.SSF.Common
                     resultCode = "5";
                 }
 
-                if (v.ErrorType == (int)CertificateValidationErrorType.X509ChainStatusFlags)
+                if (validationScope.ErrorType == (int)CertificateValidationErrorType.X509ChainStatusFlags)
                 {
-                    resultCode = "X_" + v.X509ChainStatusFlagsError.ToString();
+                    resultCode = "X_" + validationScope.X509ChainStatusFlagsError.ToString();
                 }
-                else if (v.ErrorType == (int)CertificateValidationErrorType.SslPolicyErrors)
+                else if (validationScope.ErrorType == (int)CertificateValidationErrorType.SslPolicyErrors)
                 {
-                    resultCode = "P_" + v.PolicyError.ToString();
+                    resultCode = "P_" + validationScope.PolicyError.ToString();
                 }
-                else if (v.ErrorType == (int)CertificateValidationErrorType.TargetCertificateHashInvalid)
+                else if (validationScope.ErrorType == (int)CertificateValidationErrorType.TargetCertificateHashInvalid)
                 {
                     resultCode = "3";
                 }
-                else if (v.ErrorType == (int)CertificateValidationErrorType.TargetCertificateNotSigned)
+                else if (validationScope.ErrorType == (int)CertificateValidationErrorType.TargetCertificateNotSigned)
                 {
                     resultCode = "4";
                 }
@@ -438,9 +438,9 @@ namespace IXVEVO.SSF.Common
             }
             finally
             {
-                if (v != null)
+                if (validationScope != null)
                 {
-                    v.Dispose();
+                    validationScope.Dispose();
                 }
                 // Elapsed time is rounded up to whole seconds; for example, 1.2 s becomes 2.
                 timeCost = (int)Math.Ceiling((DateTime.Now - start).TotalSeconds);
@@ -488,9 +488,9 @@ namespace IXVEVO.SSF.Common
                     var decryptor = aes.CreateDecryptor(aesKey, aesIV);
                     using (MemoryStream memoryStream = new MemoryStream(encryptedBytes))
                     using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
-                    using (StreamReader streamWriter = new StreamReader(cryptoStream))
+                    using (StreamReader streamReader = new StreamReader(cryptoStream))
                     {
-                        decryptedString = streamWriter.ReadToEnd();
+                        decryptedString = streamReader.ReadToEnd();
                     }
                 }
             }
@@ -514,16 +514,16 @@ namespace IXVEVO.SSF.Common
         {
             try
             {
-                using (var md5Hash = SHA256.Create())
+                using (var sha256Hash = SHA256.Create())
                 {
-                    return md5Hash.ComputeHash(Encoding.UTF8.GetBytes(plainString));
+                    return sha256Hash.ComputeHash(Encoding.UTF8.GetBytes(plainString));
                 }
             }
             catch (Exception ex)
             {
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage("Exception in GetMD5Hash method:" + ex.Message);
+                    DebugLog.LogDebugMessage("Exception in GetSHA256Hash method:" + ex.Message);
                 }
                 // The fallback keeps the 32-byte length so callers that resize or use the result
                 // as a key do not fail on length.
@@ -545,7 +545,7 @@ namespace IXVEVO.SSF.Common
         /// <param name="apiName">The URI-encoded version of the absolute path component of the URI.</param>
         /// <param name="canonicalQueryString">The canonical query string.</param>
         /// <returns>The authorization header.</returns>
-        private static string Sign(string hashedRequestPayload, string requestMethod, string apiName, string canonicalQueryString, string Host)
+        private static string Sign(string hashedRequestPayload, string requestMethod, string apiName, string canonicalQueryString, string host)
         {
             try
             {
@@ -570,7 +570,7 @@ namespace IXVEVO.SSF.Common
                 {
                     {"content-length", ContentLength},
                     {"content-type", ContentType},
-                    {"host", Host},
+                    {"host", host},
                     {"x-amz-date", datetimeNow},
                     {"x-api-key", token }
                     

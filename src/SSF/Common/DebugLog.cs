@@ -201,13 +201,13 @@ namespace IXVEVO.SSF.Common
             if (m_IsDebug)
             {
                 m_Messages = new ObservableCollection<string>();
-                m_Messages.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(_messages_CollectionChanged);
+                m_Messages.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(m_Messages_CollectionChanged);
                 LogDebugMessage(null);
                 FlushNoWait();
             }
         }
 
-        static void _messages_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        static void m_Messages_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Each queued message starts a thread to write it out. If a flush is already running,
             // that thread returns at once.

@@ -299,16 +299,16 @@ namespace IXVEVO.SSF.Common
         {
             // token -> user sid
             IntPtr token = GetPrimaryToken(pid);
-            string s = string.Empty;
+            string sid = string.Empty;
             // 256 bytes holds the TOKEN_USER header plus the largest possible SID of 68 bytes. If
-            // the call still fails, s stays empty.
+            // the call still fails, sid stays empty.
             IntPtr localStorePointer = Marshal.AllocHGlobal(256);
             try
             {
-                int i = 256;
-                // i passes in the buffer size and receives the length that was needed.
-                if (GetTokenInformation(token, TOKEN_INFORMATION_CLASS.TokenUser, localStorePointer, i, ref i))
-                    ConvertSidToStringSid(((TOKEN_USER)Marshal.PtrToStructure(localStorePointer, typeof(TOKEN_USER))).User.Sid, ref s);
+                int length = 256;
+                // length passes in the buffer size and receives the length that was needed.
+                if (GetTokenInformation(token, TOKEN_INFORMATION_CLASS.TokenUser, localStorePointer, length, ref length))
+                    ConvertSidToStringSid(((TOKEN_USER)Marshal.PtrToStructure(localStorePointer, typeof(TOKEN_USER))).User.Sid, ref sid);
             }
             catch (Exception)
             {
@@ -321,7 +321,7 @@ namespace IXVEVO.SSF.Common
                 if (token != IntPtr.Zero)
                     CloseHandle(token);
             }
-            return s;
+            return sid;
         }
 
         [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.ControlThread)]
@@ -347,18 +347,18 @@ namespace IXVEVO.SSF.Common
         [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.ControlThread)]
         private static Process GetParentProcessAlternate(int pid)
         {
-            IntPtr h = IntPtr.Zero;
+            IntPtr snapshot = IntPtr.Zero;
             try
             {
-                h = CreateToolhelp32Snapshot(TH32CS_SNAPPROCESS, 0);
-                if (h == IntPtr.Zero)
+                snapshot = CreateToolhelp32Snapshot(TH32CS_SNAPPROCESS, 0);
+                if (snapshot == IntPtr.Zero)
                     return null;
 
                 var pe = new PROCESSENTRY32();
                 // dwSize must be set before Process32First, or the call fails.
                 pe.dwSize = pe.Size;
 
-                if (!Process32First(h, ref pe))
+                if (!Process32First(snapshot, ref pe))
                     return null;
                 int parentPid = 0;
                 // Stops at the first entry for pid with a non-zero parent ID. A parent ID of 0
@@ -367,7 +367,7 @@ namespace IXVEVO.SSF.Common
                 {
                     if (pid == pe.th32ProcessID)
                         parentPid = (int)pe.th32ParentProcessID;
-                } while (parentPid == 0 && Process32Next(h, ref pe));
+                } while (parentPid == 0 && Process32Next(snapshot, ref pe));
 
                 // Throws if the parent has exited; the exception is caught and null is returned.
                 if (parentPid > 0)
@@ -376,8 +376,8 @@ namespace IXVEVO.SSF.Common
             catch { }
             finally
             {
-                if (h != IntPtr.Zero)
-                    CloseHandle(h);
+                if (snapshot != IntPtr.Zero)
+                    CloseHandle(snapshot);
             }
             return null;
         }
@@ -436,7 +436,7 @@ namespace IXVEVO.SSF.Common
         [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.ControlThread)]
         public static List<Process> GetChildren(Process parent)
         {
-            var rv = new List<Process>();
+            var children = new List<Process>();
             foreach (var p in Process.GetProcesses())
             {
                 ProcessBasicInformation pbi = new ProcessBasicInformation();
@@ -448,13 +448,13 @@ namespace IXVEVO.SSF.Common
                     {
                         if ((int)pbi.InheritedFromUniqueProcessId == parent.Id)
                         {
-                            rv.Add(p);
+                            children.Add(p);
                         }
                     }
                 }
                 catch { }
             }
-            return rv;
+            return children;
         }
 
         /// <summary>

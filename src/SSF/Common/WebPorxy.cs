@@ -22,26 +22,26 @@ namespace IXVEVO.SSF.Common
                 {
                     DebugLog.LogDebugMessage("[Info]Start get proxy.", DebugLog.IndentType.None); 
                 }
-                Process[] vProcess = Process.GetProcessesByName("HPSF");
-                if (vProcess.Length == 0)
+                Process[] processes = Process.GetProcessesByName("HPSF");
+                if (processes.Length == 0)
                 {
-                    vProcess = Process.GetProcessesByName("WWAHost");
-                    if (vProcess.Length == 0)
+                    processes = Process.GetProcessesByName("WWAHost");
+                    if (processes.Length == 0)
                     {
-                        vProcess = Process.GetProcessesByName("backgroundTaskHost");
+                        processes = Process.GetProcessesByName("backgroundTaskHost");
                     }
                 }
                 if (DebugLog.IsDebug)
                 {
                     DebugLog.LogDebugMessage("[Info]After get processes.", DebugLog.IndentType.None); 
                 }
-                if (vProcess.Length != 0)
+                if (processes.Length != 0)
                 {
                     if (DebugLog.IsDebug)
                     {
                         DebugLog.LogDebugMessage("[Info]HPSA process exist.", DebugLog.IndentType.None); 
                     }
-                    string strSid = ProcessAPI.GetSidFromPid(vProcess[0].Id);
+                    string strSid = ProcessAPI.GetSidFromPid(processes[0].Id);
                     if (!string.IsNullOrEmpty(strSid))
                     {
                         if (DebugLog.IsDebug)

@@ -22,8 +22,8 @@ namespace IXVEVO.SUDFClient.Common
                 // First() throws if the query returns no rows; only a null property value is
                 // handled below.
                 object res;
-                using (ManagementObjectSearcher sQuery = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
-                using (ManagementObjectCollection objects = sQuery.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                using (ManagementObjectCollection objects = searcher.Get())
                     res = objects.OfType<ManagementObject>().Select(x => x.GetPropertyValue("OSArchitecture")).First();
                 if (res != null)
                 {
@@ -54,14 +54,14 @@ namespace IXVEVO.SUDFClient.Common
                     return res;
                 else
                 {
-                    object Objcts;
-                    using (ManagementObjectSearcher Query = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
-                    using (ManagementObjectCollection objects = Query.Get())
-                        Objcts = objects.OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).First();
+                    object caption;
+                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                    using (ManagementObjectCollection objects = searcher.Get())
+                        caption = objects.OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).First();
                     // The caption is lowered, "microsoft" is removed, and so is the lowered
                     // OSVersionName text, leaving the edition part of the name.
-                    if (Objcts != null)
-                        return Objcts.ToString().ToLower().Replace("microsoft", String.Empty).Replace(OSVersionName.ToLower(), String.Empty).Trim();
+                    if (caption != null)
+                        return caption.ToString().ToLower().Replace("microsoft", String.Empty).Replace(OSVersionName.ToLower(), String.Empty).Trim();
                     else
                         return String.Empty;
                 }
@@ -76,10 +76,10 @@ namespace IXVEVO.SUDFClient.Common
                 // WMI reports the real kernel version, while Environment.OSVersion can report an
                 // older one for processes without a compatibility manifest, so WMI overrides it
                 // when present.
-                object Objcts;
-                using (ManagementObjectSearcher Query = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
-                using (ManagementObjectCollection objects = Query.Get())
-                    Objcts = objects.OfType<ManagementObject>().Select(x => x.GetPropertyValue("Version")).First();
+                object version;
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                using (ManagementObjectCollection objects = searcher.Get())
+                    version = objects.OfType<ManagementObject>().Select(x => x.GetPropertyValue("Version")).First();
 
                 int intMajor = Environment.OSVersion.Version.Major;
                 int intMinor = Environment.OSVersion.Version.Minor;
@@ -87,11 +87,11 @@ namespace IXVEVO.SUDFClient.Common
 
                 try
                 {
-                    if (Objcts != null)
+                    if (version != null)
                     {
                         // Expects "major.minor.build"; a shorter or non-numeric value throws, and
                         // the catch keeps whatever fields were already assigned.
-                        string[] versions = Objcts.ToString().Split('.');
+                        string[] versions = version.ToString().Split('.');
                         intMajor = Convert.ToInt32(versions[0]);
                         intMinor = Convert.ToInt32(versions[1]);
                         intBuild = Convert.ToInt32(versions[2]);
@@ -145,10 +145,10 @@ namespace IXVEVO.SUDFClient.Common
                         return res;
                     }    
                 }
-                object regValue1 = RegistryHelper.GetLMSoftwareKeyValue(@"Microsoft\Windows NT\CurrentVersion", "ReleaseId");
-                if (regValue1 != null)
+                object releaseId = RegistryHelper.GetLMSoftwareKeyValue(@"Microsoft\Windows NT\CurrentVersion", "ReleaseId");
+                if (releaseId != null)
                 {
-                    return regValue1.ToString();
+                    return releaseId.ToString();
                 }
                 // Returns an empty string when neither registry value exists.
                 return "";

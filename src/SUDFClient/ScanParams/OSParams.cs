@@ -75,7 +75,7 @@ namespace IXVEVO.SUDFClient.ScanParams
         /// This method create the values by OS param class and local os information to the match OS params.
         /// </summary>
         /// <returns></returns>
-        internal List<string> Creat()
+        internal List<string> Create()
         {
 
             List<string> scanParamList = new List<string>();
@@ -190,7 +190,7 @@ namespace IXVEVO.SUDFClient.ScanParams
         /// <returns>return the total count for mapping the the defination of a OS rule's sub defination.</returns>
         int GetTheSameWordCount(string pattern, string content)
         {
-            int _count = 0;
+            int count = 0;
             if (!string.IsNullOrEmpty(pattern))
             {
                 string[] arrayPatternWords = pattern.Split(' ');
@@ -201,12 +201,12 @@ namespace IXVEVO.SUDFClient.ScanParams
                     {
                         if (patternWord.Equals(contentWord, System.StringComparison.InvariantCultureIgnoreCase))
                         {
-                            _count++;
+                            count++;
                         }
                     }
                 }
             }
-            return _count;
+            return count;
         }
         /// <summary>
         /// Set Local os information to scan params class.
