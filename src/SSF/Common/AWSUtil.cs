@@ -350,38 +350,26 @@ namespace IXVEVO.SSF.Common
 
                 if (DebugLog.IsDebug && currentWebResponse == null)
                 {
-                    if (DebugLog.IsDebug)
-                    {
-                        DebugLog.LogDebugMessage("[Info]In WebPost, the response of webrequest is null");
-                    }
+                    DebugLog.LogDebugMessage("[Info]In WebPost, the response of webrequest is null");
                 }
 
                 currentResponseStream = currentWebResponse.GetResponseStream();
                 if (DebugLog.IsDebug && currentResponseStream == null)
                 {
-                    if (DebugLog.IsDebug)
-                    {
-                        DebugLog.LogDebugMessage("[Info]In WebPost, the response's stream is null");
-                    }
+                    DebugLog.LogDebugMessage("[Info]In WebPost, the response's stream is null");
                 }
 
                 currentResponseStreamReader = new StreamReader(currentResponseStream);
                 if (DebugLog.IsDebug && currentResponseStreamReader == null)
                 {
-                    if (DebugLog.IsDebug)
-                    {
-                        DebugLog.LogDebugMessage("[Info]In WebPost, the streamreader is null");
-                    }
+                    DebugLog.LogDebugMessage("[Info]In WebPost, the streamreader is null");
                 }
 
                 var responseStr = currentResponseStreamReader.ReadToEnd();
 
                 if (DebugLog.IsDebug && string.IsNullOrEmpty(responseStr))
                 {
-                    if (DebugLog.IsDebug)
-                    {
-                        DebugLog.LogDebugMessage("[Info]In WebPost, the response of webrequest is empty");
-                    }
+                    DebugLog.LogDebugMessage("[Info]In WebPost, the response of webrequest is empty");
                 }
 
                 // "0" is the success code; the catch blocks below set every other code.

@@ -201,7 +201,7 @@ namespace IXVEVO.SSF.Common
             if (m_IsDebug)
             {
                 m_Messages = new ObservableCollection<string>();
-                m_Messages.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(m_Messages_CollectionChanged);
+                m_Messages.CollectionChanged += new NotifyCollectionChangedEventHandler(m_Messages_CollectionChanged);
                 LogDebugMessage(null);
                 FlushNoWait();
             }

@@ -15,12 +15,10 @@ namespace IXVEVO.SUDFClient.Common
         /// </summary>
         internal static string Set64BitPath()
         {
-            string wow6432 = "";
             if (!Is64BitSystem)
                 return string.Empty;
             else
-                wow6432 = "Wow6432Node";
-            return wow6432;
+                return "Wow6432Node";
         }
 
         internal static bool Is64BitSystem
@@ -30,7 +28,7 @@ namespace IXVEVO.SUDFClient.Common
                 // The system is taken as 64-bit when the SysWOW64 copy of notepad.exe exists on
                 // the system drive.
                 string path = Path.GetPathRoot(Environment.SystemDirectory) + "Windows\\syswow64\\notepad.exe";
-                return (File.Exists(path));
+                return File.Exists(path);
             }
         }
         /// <summary>
